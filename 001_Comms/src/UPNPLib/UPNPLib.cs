@@ -1,0 +1,31 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace UPNPLib
+{
+    [Guid("ADDA3D55-6F72-4319-BFF9-18600A539B10"), TypeIdentifier]
+    [ComImport]
+    public interface IUPnPDeviceFinder
+    {
+        [DispId(1610744812), MethodImpl(MethodImplOptions.InternalCall)]
+        int CreateAsyncFind([In, MarshalAs(UnmanagedType.BStr)] string bstrTypeURI, [In] uint dwFlags, [In, MarshalAs(UnmanagedType.IUnknown)] object punkDeviceFinderCallback);
+        [MethodImpl(MethodImplOptions.InternalCall), DispId(1610744813)]
+        void StartAsyncFind([In] int lFindData);
+        [DispId(1610744814), MethodImpl(MethodImplOptions.InternalCall)]
+        void CancelAsyncFind([In] int lFindData);
+    }
+
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("415A984A-88B3-49F3-92AF-0508BEDF0D6C"), TypeIdentifier]
+    [ComImport]
+    public interface IUPnPDeviceFinderCallback
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        void DeviceAdded([In] int lFindData, [In, MarshalAs(UnmanagedType.Interface)] UPnPDevice pDevice);
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        void DeviceRemoved([In] int lFindData, [In, MarshalAs(UnmanagedType.BStr)] string bstrUDN);
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        void SearchComplete([In] int lFindData);
+    }
+}
