@@ -28,4 +28,19 @@ namespace UPNPLib
         [MethodImpl(MethodImplOptions.InternalCall)]
         void SearchComplete([In] int lFindData);
     }
+
+    [Guid("3D44D0D1-98C9-4889-ACD1-F9D674BF2221"), TypeIdentifier]
+    [ComImport]
+    public interface UPnPDevice
+    {
+        string Description { [return: MarshalAs(UnmanagedType.BStr)] get; }
+        string FriendlyName { [return: MarshalAs(UnmanagedType.BStr)] get; }
+        string ModelName { [return: MarshalAs(UnmanagedType.BStr)] get; }
+        string ModelNumber { [return: MarshalAs(UnmanagedType.BStr)] get; }
+        string SerialNumber { [return: MarshalAs(UnmanagedType.BStr)] get; }
+        string UniqueDeviceName { [return: MarshalAs(UnmanagedType.BStr)] get; }
+        string ModelURL { [return: MarshalAs(UnmanagedType.BStr)] get; }
+        string ManufacturerURL { [return: MarshalAs(UnmanagedType.BStr)] get; }
+        string PresentationURL { [return: MarshalAs(UnmanagedType.BStr)] get; }
+    }
 }
