@@ -205,7 +205,7 @@ namespace GRepositories.Models
     #endregion
     #region Methods
 
-    private Version ParseVersion(string input)
+    internal static Version ParseVersion(string input)
     {
       string[] thisSegmentArray = input.Split('.');
       int[] segment = new int[4];
