@@ -142,6 +142,7 @@ namespace Peldarix.GA5K.Comms
                     256000; //Only accept 'small' datastreams
 
                 Service = factory.CreateChannel();
+                service = Service;
                 return true;
             }
             catch (Exception)

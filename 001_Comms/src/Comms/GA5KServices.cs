@@ -316,11 +316,11 @@ namespace Peldarix.GA5K.Comms
         {
             Double val = Double.NaN;
             
-            Double.TryParse(LinZStr, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val); //Convert string back to datatype Double
+            if (!Double.TryParse(LinZStr, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val)) val = Double.NaN; //Convert string back to datatype Double
             LinZ = val;
 
             val = Double.NaN;
-            Double.TryParse(LinStr, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val); //Convert string back to datatype Double
+            if (!Double.TryParse(LinStr, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val)) val = Double.NaN; //Convert string back to datatype Double
             Lin = val;
         }
 

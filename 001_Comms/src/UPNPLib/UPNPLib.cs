@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 
 namespace UPNPLib
 {
-    [Guid("ADDA3D55-6F72-4319-BFF9-18600A539B10"), TypeIdentifier]
+    [Guid("ADDA3D55-6F72-4319-BFF9-18600A539B10")]
     [ComImport]
     public interface IUPnPDeviceFinder
     {
@@ -17,7 +17,7 @@ namespace UPNPLib
         void CancelAsyncFind([In] int lFindData);
     }
 
-    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("415A984A-88B3-49F3-92AF-0508BEDF0D6C"), TypeIdentifier]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("415A984A-88B3-49F3-92AF-0508BEDF0D6C")]
     [ComImport]
     public interface IUPnPDeviceFinderCallback
     {
@@ -29,7 +29,7 @@ namespace UPNPLib
         void SearchComplete([In] int lFindData);
     }
 
-    [Guid("3D44D0D1-98C9-4889-ACD1-F9D674BF2221"), TypeIdentifier]
+    [Guid("3D44D0D1-98C9-4889-ACD1-F9D674BF2221")]
     [ComImport]
     public interface UPnPDevice
     {
