@@ -172,21 +172,18 @@ namespace Peldarix.GA5K.Comms.Tests
         [Fact]
         public void SystemCommandsReachTheInstrument()
         {
-            lock (instrument.Commands)
-            {
-                instrument.Commands.Clear();
-                device.ColdStart();
-                device.ClearSnapUIRegistry("SnapUI", "Lang", true);
-                Assert.True(device.ClearMemory("log"));
-                device.SwitchOff();
-                device.Reset();
-                device.ReloadConfiguration();
-                device.Service.VerificationReset();
-                device.ChangeUSBMode("storage");
+            instrument.Commands.Clear();
+            device.ColdStart();
+            device.ClearSnapUIRegistry("SnapUI", "Lang", true);
+            Assert.True(device.ClearMemory("log"));
+            device.SwitchOff();
+            device.Reset();
+            device.ReloadConfiguration();
+            device.Service.VerificationReset();
+            device.ChangeUSBMode("storage");
 
-                Assert.Equal(new[] { "ColdStart", "DeleteRegistryItem SnapUI Lang True", "ClearMemory log", "SwitchOff", "Reset", "ReloadConfiguration", "VerificationReset" }, instrument.Commands);
-                Assert.Equal("storage", instrument.USBMode);
-            }
+            Assert.Equal(new[] { "ColdStart", "DeleteRegistryItem SnapUI Lang True", "ClearMemory log", "SwitchOff", "Reset", "ReloadConfiguration", "VerificationReset" }, instrument.Commands);
+            Assert.Equal("storage", instrument.USBMode);
         }
 
         [Fact]
