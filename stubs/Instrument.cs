@@ -11,6 +11,7 @@ using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Web;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
 using System.Xml;
@@ -329,7 +330,8 @@ namespace Peldarix.GA5K.Stubs
 
     /// <summary>
     /// Routes GET /files/{path}?get=1 to GetFile, which Mono's WebServiceHost sends to GetDirectory,
-    /// and joins a path that Mono's client sent with its backslashes as slashes back into one {path}
+    /// and joins a path or registry key that Mono's client sent with its backslashes as slashes back into
+    /// one {path} or {key}
     /// </summary>
     class FileBehavior : WebHttpBehavior
     {
@@ -347,11 +349,11 @@ namespace Peldarix.GA5K.Stubs
             protected override string SelectOperation(ref Message message, out bool uriMatched)
             {
                 Uri to = message.Headers.To;
-                int files = to.AbsolutePath.IndexOf("/files/", StringComparison.Ordinal) + "/files/".Length;
-                if (files >= "/files/".Length)
+                Match segment = Regex.Match(to.AbsolutePath, "^(.*?/(?:files|reg)/)(.+)$");
+                if (segment.Success)
                 {
-                    string path = Uri.UnescapeDataString(to.AbsolutePath.Substring(files)).Replace('/', '\\');
-                    message.Headers.To = new Uri(to.GetLeftPart(UriPartial.Authority) + to.AbsolutePath.Substring(0, files) + Uri.EscapeDataString(path) + to.Query);
+                    string path = Uri.UnescapeDataString(segment.Groups[2].Value).Replace('/', '\\');
+                    message.Headers.To = new Uri(to.GetLeftPart(UriPartial.Authority) + segment.Groups[1].Value + Uri.EscapeDataString(path) + to.Query);
                 }
                 string operation = base.SelectOperation(ref message, out uriMatched);
                 return operation == "GetDirectory" && HttpUtility.ParseQueryString(to.Query)["get"] == "1" ? "GetFile" : operation;

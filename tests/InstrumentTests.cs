@@ -174,7 +174,7 @@ namespace Peldarix.GA5K.Comms.Tests
         {
             instrument.Commands.Clear();
             device.ColdStart();
-            device.ClearSnapUIRegistry("SnapUI", "Lang", true);
+            device.ClearSnapUIRegistry("HKLM\\SnapUI", "Lang", true);
             Assert.True(device.ClearMemory("log"));
             device.SwitchOff();
             device.Reset();
@@ -182,7 +182,7 @@ namespace Peldarix.GA5K.Comms.Tests
             device.Service.VerificationReset();
             device.ChangeUSBMode("storage");
 
-            Assert.Equal(new[] { "ColdStart", "DeleteRegistryItem SnapUI Lang True", "ClearMemory log", "SwitchOff", "Reset", "ReloadConfiguration", "VerificationReset" }, instrument.Commands);
+            Assert.Equal(new[] { "ColdStart", "DeleteRegistryItem HKLM\\SnapUI Lang True", "ClearMemory log", "SwitchOff", "Reset", "ReloadConfiguration", "VerificationReset" }, instrument.Commands);
             Assert.Equal("storage", instrument.USBMode);
         }
 
