@@ -19,7 +19,8 @@ namespace Peldarix.GA5K.Comms.Tests
         {
             var first = Device("GA5K-0001", "http://127.0.0.5:8080/index.html");
             var second = Device("GA5K-0002", null);
-            var finder = new DeviceFinder(first, second);
+            var third = Device("GA5K-0003", "http://ga5k-0003:8080/index.html");
+            var finder = new DeviceFinder(first, second, third);
             var discovery = new GA5KDiscovery(finder);
             var found = new List<GA5KDevice>();
             var removed = new List<GA5KDevice>();
@@ -31,9 +32,9 @@ namespace Peldarix.GA5K.Comms.Tests
             discovery.Stop();
             finder.Remove(second);
 
-            Assert.Equal(new[] { "GA5K-0001", "GA5K-0002" }, found.Select(d => d.SerialNumber));
-            Assert.Equal(new[] { "GA5000", "GA5000" }, found.Select(d => d.ModelName));
-            Assert.Equal(new[] { new Uri("http://127.0.0.5/"), new Uri("http://127.0.0.1/") }, found.Select(d => d.BaseUrl));
+            Assert.Equal(new[] { "GA5K-0001", "GA5K-0002", "GA5K-0003" }, found.Select(d => d.SerialNumber));
+            Assert.Equal(new[] { "GA5000", "GA5000", "GA5000" }, found.Select(d => d.ModelName));
+            Assert.Equal(new[] { new Uri("http://127.0.0.5/"), new Uri("http://127.0.0.1/"), new Uri("http://ga5k-0003/") }, found.Select(d => d.BaseUrl));
             Assert.Same(found[0], removed.Single());
         }
     }

@@ -38,5 +38,23 @@ namespace Peldarix.GA5K.Comms.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        [Fact]
+        public void FileWithoutFolderOrWithUnlistedFormat()
+        {
+            string name = Guid.NewGuid().ToString();
+            try
+            {
+                new IOHelper(name, "log").WriteToFile("first");
+                Assert.Equal(new[] { "first" }, File.ReadAllLines(name + ".log"));
+
+                new IOHelper(name, "xml").WriteToFile("lost");
+                Assert.False(File.Exists(name + ".xml"));
+            }
+            finally
+            {
+                File.Delete(name + ".log");
+            }
+        }
     }
 }

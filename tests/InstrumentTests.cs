@@ -158,7 +158,7 @@ namespace Peldarix.GA5K.Comms.Tests
         [Fact]
         public void DatabaseQueryReachesTheInstrument()
         {
-            Assert.NotNull(device.QueryDB("select * from readings"));
+            Assert.NotNull(device.QueryDB("select * from readings").row);
             Assert.Contains("QueryDB select * from readings", instrument.Commands);
         }
 

@@ -112,7 +112,7 @@ namespace Peldarix.GA5K.Comms
             {
                 Regex rex = new Regex(@"\b\d{1,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}\b");
                 var url = rex.Matches(str);
-                ip = url[0] == null ? "NULL" : ("http://" + url[0].ToString());
+                ip = url.Count == 0 ? ("http://" + new Uri(str).Host) : ("http://" + url[0].ToString());
             }
             return ip;
         }

@@ -112,6 +112,7 @@ namespace Peldarix.GA5K.Comms
     [DataContract(Name = "sql", Namespace = "")]
     public class SQLQuery
     {
+        [DataMember(Name = "row")]
         public List<SQLRow> row;
     }
 
@@ -502,8 +503,8 @@ namespace Peldarix.GA5K.Comms
                 qualifiedFile = filename + "." + fileformat;
                 if (!File.Exists(qualifiedFile))
                 {
-                    if (!Directory.Exists(Path.GetDirectoryName(qualifiedFile)))
-                        Directory.CreateDirectory(Path.GetDirectoryName(qualifiedFile));
+                    if (!Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(qualifiedFile))))
+                        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(qualifiedFile)));
 
                     FileStream fs = File.Create(qualifiedFile);
                     fs.Close();
@@ -522,7 +523,9 @@ namespace Peldarix.GA5K.Comms
             }
             catch (Exception ex)
             {
-                WriteException(ex);
+                // An exception that could not be written is not written again
+                if (!output.StartsWith("[ EXCEPTION ]"))
+                    WriteException(ex);
             }
         }
 
