@@ -96,14 +96,15 @@ namespace GRepositories.Models.Tests
     public void ManifestItemsReadFromXmlAndCompareVersions()
     {
       XmlDocument doc = new XmlDocument();
-      doc.LoadXml("<r><file name='a.exe' version='1.2' devloc='\\Windows\\a.exe' crc='9' size='3' extra='x'/>" +
-        "<app><path>\\Windows\\a.exe</path><fileversion>1.3</fileversion><productversion>1.3.0.0</productversion><date>20230101T000000</date></app></r>");
+      doc.LoadXml("<r><file name='a.exe' version='1.9' devloc='\\Windows\\a.exe' crc='9' size='3' extra='x'/>" +
+        "<app><path>\\Windows\\a.exe</path><fileversion>1.10</fileversion><filename>a.exe</filename><productversion>1.10.0.0</productversion><date>20230101T000000</date></app></r>");
       ManifestItem fromFile = new ManifestItem(doc.DocumentElement.FirstChild.Attributes);
       ManifestItem fromApp = new ManifestItem(doc.DocumentElement.LastChild.ChildNodes);
 
       Assert.Equal("\\Windows\\a.exe", fromFile.DevLoc);
       Assert.Equal(9, fromFile.Crc);
       Assert.Equal("\\Windows\\a.exe", fromApp.Location);
+      Assert.Equal("a.exe", fromApp.Name);
       Assert.True(fromApp.IsNewerThan(fromFile));
       Assert.False(fromFile.IsNewerThan(fromApp));
 

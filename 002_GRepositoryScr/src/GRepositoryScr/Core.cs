@@ -194,7 +194,6 @@ namespace GRepositories.Models
             break;
           case "date":
           case "productversion":
-            Name = item.InnerText;
             break;
           default:
             Console.WriteLine("ManifestItem Ctor: Unrecognised parameter {0}", item.Name);
@@ -219,7 +218,7 @@ namespace GRepositories.Models
 
     public virtual bool IsNewerThan(ManifestItem compareWith)
     {
-      if (this.Version.CompareTo(compareWith.Version) > 0) { return true; }
+      if (ParseVersion(this.Version).CompareTo(ParseVersion(compareWith.Version)) > 0) { return true; }
       return false;
     }
 
