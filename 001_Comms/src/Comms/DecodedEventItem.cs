@@ -49,33 +49,33 @@ namespace Peldarix.GA5K.Comms
         /// a raw 'EventItem' description.
         /// </summary>
         /// <param name="eventLogDescriptorFile">The 'EventLog' descriptor list</param>
-        /// <param name="srcItemItem">The source 'EventItem' from a 'segmented' log response</param>
-        public unsafe DecodedEventItem(EventLogDescriptor eventLogDescriptorFile, EventItem srcItemItem)
+        /// <param name="srcItem">The source 'EventItem' from a 'segmented' log response</param>
+        public unsafe DecodedEventItem(EventLogDescriptor eventLogDescriptorFile, EventItem srcItem)
         {
             try
             {
-                this.ID = srcItemItem.ID;
+                this.ID = srcItem.ID;
                 //Find event description
-                EventType = eventLogDescriptorFile.FindEvent(srcItemItem.EventID);
+                EventType = eventLogDescriptorFile.FindEvent(srcItem.EventID);
 
                 if (EventType == null)
                 {
-                    TimeStamp = srcItemItem.Time;
+                    TimeStamp = srcItem.Time;
 
                     EventType = eventLogDescriptorFile.FindEvent(uint.MaxValue);
 
                     Data = new List<object>();
-                    Data.Add(srcItemItem.EventID);
+                    Data.Add(srcItem.EventID);
                 }
                 else
                 {
-                    TimeStamp = srcItemItem.Time;
+                    TimeStamp = srcItem.Time;
 
-                    if (srcItemItem.Data != null)
+                    if (srcItem.Data != null)
                     {
                         Data = new List<object>();
 
-                        var byteParts = srcItemItem.Data.Split(' ');
+                        var byteParts = srcItem.Data.Split(' ');
                         var data = new byte[byteParts.Length];
 
                         fixed (byte* dataPtr = data)
