@@ -135,8 +135,7 @@ namespace Peldarix.GA5K.Comms
 
         private DateTime FromUnixTime(long seconds1970)
         {
-            DateTime der = new DateTime(1970, 1, 1);
-            return der.AddSeconds(seconds1970);
+            return new DateTime(1970, 1, 1).AddSeconds(seconds1970);
         }
     }
 
