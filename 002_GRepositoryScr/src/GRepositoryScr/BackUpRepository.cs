@@ -67,7 +67,7 @@ namespace GRepositories.Models
     {
       if (RepType == RepositoryType.BackUp)
       {
-        CopyInfo ci = new CopyInfo(); ;
+        CopyInfo ci = new CopyInfo();
         ci.Update(content.Length, content);
         _item.Size = ci.theSize;
         _item.Crc = ci.theCrc;
@@ -128,7 +128,7 @@ namespace GRepositories.Models
         }
         else
         {
-          CopyInfo ci = new CopyInfo(); ;
+          CopyInfo ci = new CopyInfo();
           ci.Update(content.Length, content);
           _item.Size = ci.theSize;
           _item.Crc = ci.theCrc;
