@@ -140,7 +140,7 @@ namespace Peldarix.GA5K.Comms.Tests
             device.PressKey(GA5KService.KEY_PUMP, 0, 0, 0);
 
             Assert.Equal(new object[] { "on", "open", "manual", 80, true }, new object[] { instrument.PumpState, instrument.SolenoidState, instrument.BacklightMode, instrument.BacklightLevel, instrument.BacklightPersist });
-            Assert.Equal(new byte[] { 0x79 }, instrument.KeysPressed);
+            Assert.Equal(new[] { GA5KService.KEY_PUMP }, instrument.KeysPressed);
         }
 
         [Fact]
